@@ -73,10 +73,6 @@ namespace WeightScaleTests
             return path;
         }
 
-        public static ScaleService NewService() {
-            return new ScaleService();
-        }
-
         /// <summary>
         /// The event log the service writes to, as it hands it to the reader.
         /// </summary>

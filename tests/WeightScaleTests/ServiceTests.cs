@@ -1,0 +1,27 @@
+using System.Diagnostics;
+using System.Linq;
+using System.Reflection;
+using Xunit;
+using ScaleService = WeightScaleService.WeightScaleService;
+
+namespace WeightScaleTests
+{
+    public class ServiceTests
+    {
+        [Fact]
+        public void TickWithoutTheSettingsVariableLogsAStartErrorAndStopNeedsNoReader() {
+            // A machine-level variable can't be set on Linux, so ERP_WEIGHT_SCALE_FILE reads as unset.
+            var service = new ScaleService();
+
+            service.OnTimer(null, null);
+
+            Assert.Contains(TestHost.GetEntries(), e => e.InstanceId == 4 && e.EntryType == EventLogEntryType.Error
+                && e.Message.StartsWith("Start Error: System.Exception: Arguments Not Found"));
+            Assert.Null(typeof(ScaleService).GetField("weightScaleReader", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(service));
+
+            typeof(ScaleService).GetMethod("OnStop", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(service, null);
+
+            Assert.Equal("In OnStop.", TestHost.GetEntries().Last().Message);
+        }
+    }
+}
