@@ -11,7 +11,7 @@ namespace WeightScaleTests
         [Fact]
         public void TickWithoutTheSettingsVariableLogsAStartErrorAndStopNeedsNoReader() {
             // A machine-level variable can't be set on Linux, so ERP_WEIGHT_SCALE_FILE reads as unset.
-            var service = new ScaleService();
+            var service = TestHost.NewService();
 
             service.OnTimer(null, null);
 

@@ -74,6 +74,13 @@ namespace WeightScaleTests
         }
 
         /// <summary>
+        /// A service built once the event log is kept as files.
+        /// </summary>
+        public static ScaleService NewService() {
+            return new ScaleService();
+        }
+
+        /// <summary>
         /// The event log the service writes to, as it hands it to the reader.
         /// </summary>
         public static EventLog GetEventLog(ScaleService service) {
