@@ -74,6 +74,9 @@ namespace WeightScaleReader
         }
 
         public void Start() {
+            // Opened here, not on the read thread, so a port that can't be opened throws to the
+            // caller.
+            _serialPort.Open();
             _continue = true;
             readThread.Start();
         }
@@ -165,8 +168,6 @@ namespace WeightScaleReader
         /// </summary>
         public void Read()
         {
-            _serialPort.Open();
-
             while (_continue)
             {
                 this.eventLog.WriteEntry($"Waiting...");
