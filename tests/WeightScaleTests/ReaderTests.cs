@@ -75,7 +75,7 @@ namespace WeightScaleTests
                     for (int i = 0; i < 10 && port.IsOpen; i++) Thread.Sleep(100);
                     Assert.False(port.IsOpen);
                 } finally {
-                    socat.Kill();
+                    if (!socat.HasExited) socat.Kill();
                 }
             }
         }
