@@ -68,8 +68,9 @@ namespace WeightScaleTests
                     Assert.Equal("125 kg", (string)message["display_weight"]);
                     Assert.Equal("record_weight", (string)message["document_key"]);
                     Assert.Equal(topic, (string)message["topic_name"]);
-                    Assert.Contains(TestHost.GetEntries(), e => e.Message.StartsWith("Display Weight: 125 kg\n"));
-                    Assert.Contains(TestHost.GetEntries(), e => e.Message.StartsWith("Invalid Input: ST,US  OL"));
+                    var entries = TestHost.GetEntries();
+                    Assert.Contains(entries, e => e.Message.StartsWith("Display Weight: 125 kg\n"));
+                    Assert.Contains(entries, e => e.Message.StartsWith("Invalid Input: ST,US  OL"));
 
                     reader.Stop();
                     for (int i = 0; i < 10 && port.IsOpen; i++) Thread.Sleep(100);
