@@ -23,6 +23,7 @@ namespace WeightScaleService
         private int eventId = 1;
         private ScaleSenderRS232 weightScaleReader;
         private System.Diagnostics.EventLog eventLog;
+        private System.Timers.Timer timer;
 
         public WeightScaleService()
         {
@@ -52,7 +53,7 @@ namespace WeightScaleService
             // The reader is started from a 6 s timer, not here, so OnStart returns quickly. A
             // start that fails, for example on a missing config or a busy port, is retried on the
             // next tick.
-            System.Timers.Timer timer = new System.Timers.Timer();
+            this.timer = new System.Timers.Timer();
             timer.Interval = 6000;
             timer.Elapsed += new System.Timers.ElapsedEventHandler(this.OnTimer);
             timer.Start();
@@ -89,6 +90,8 @@ namespace WeightScaleService
         {
             this.eventLog.WriteEntry("In OnStop.");
 
+            // No tick builds a new reader after the stop. The timer is null if OnStart never ran.
+            this.timer?.Stop();
             this.running = false;
 
             // The reader is null if a stop arrives before any tick has created one.

@@ -1,6 +1,7 @@
 using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using Xunit;
 using ScaleService = WeightScaleService.WeightScaleService;
 
@@ -20,6 +21,18 @@ namespace WeightScaleTests
             Assert.Null(typeof(ScaleService).GetField("weightScaleReader", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(service));
 
             typeof(ScaleService).GetMethod("OnStop", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(service, null);
+
+            Assert.Equal("In OnStop.", TestHost.GetEntries().Last().Message);
+        }
+
+        [Fact]
+        public void NoTickStartsAReaderAfterTheStop() {
+            var service = TestHost.NewService();
+
+            typeof(ScaleService).GetMethod("OnStart", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(service, new object[] { new string[0] });
+            typeof(ScaleService).GetMethod("OnStop", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(service, null);
+            // The timer ticks every 6 s.
+            Thread.Sleep(7000);
 
             Assert.Equal("In OnStop.", TestHost.GetEntries().Last().Message);
         }
