@@ -30,13 +30,9 @@ namespace WeightScaleReader
                 throw new Exception("Arguments Not Found");
             }
 
-            ConfigLoader<ScaleValues> configLoader;
-
-            configLoader = new ConfigLoader<ScaleValues>(path);
-
             this.eventLog = eventLog;
 
-            _scaleValues = configLoader.GetConfigValues();
+            _scaleValues = new ConfigLoader<ScaleValues>(path).GetConfigValues();
 
             _sender = new KafkaSender(_scaleValues);
 
@@ -118,8 +114,7 @@ namespace WeightScaleReader
                 // Check if a match was found
                 if (match.Success)
                 {
-                    var weight = double.Parse(match.Value);
-                    return weight;
+                    return double.Parse(match.Value);
                 }
             } catch (Exception ex) {
                 eventLog.WriteEntry($"{ex} Exception caught", EventLogEntryType.Error);
